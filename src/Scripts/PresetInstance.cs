@@ -29,7 +29,7 @@ namespace ConductorConnect
 
         public void Init(string presetName, string[] nameArr, int id) 
         {
-            snippet = "Dictionary<string, double> presetInstance = ConductorConnector.Sender.getPresetInstance(" + id + ");\n";
+            snippet = "Dictionary<string, double> presetInstance = ConductorConnect.Sender.getPresetInstance(" + id + ");\n";
 
             this.presetName = presetName;
             this.id = id;
@@ -40,7 +40,7 @@ namespace ConductorConnect
                 snippet += "presetInstance[\"" + name + "\"] = yourValue;\n";
             }
 
-            snippet += "ConductorConnector.Sender.Instance.Update();";
+            snippet += "ConductorConnect.Sender.Instance.Update();";
 
             updateLists();
         }
@@ -71,7 +71,7 @@ namespace ConductorConnect
         {
             if (dict != null)
             {
-                snippet = "Dictionary<string, double> presetInstance = ConductorConnector.Sender.getPresetInstance(" + id + ");\n";
+                snippet = "Dictionary<string, double> presetInstance = ConductorConnect.Sender.getPresetInstance(" + id + ");\n";
 
                 foreach (KeyValuePair<string, double> kvp in dict) 
                 {

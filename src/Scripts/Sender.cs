@@ -7,6 +7,7 @@ using System.Text;
 using System.Timers;
 using System.Diagnostics;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace ConductorConnect
 {
