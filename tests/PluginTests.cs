@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -53,11 +54,12 @@ public class PluginTests : ConductorTest
         return instance;
     }
 
-    // The next message to that address, as the Conductor stand-in prints it, and its size
+    // The next message to that address within three seconds, as the Conductor stand-in prints it, and its size
     private string Receive(string address, out int size)
     {
         IPEndPoint from = null;
-        while (true)
+        Stopwatch watch = Stopwatch.StartNew();
+        while (watch.ElapsedMilliseconds < 3000)
         {
             byte[] datagram = conductor.Receive(ref from);
             size = datagram.Length;
@@ -67,6 +69,7 @@ public class PluginTests : ConductorTest
                 return line;
             }
         }
+        throw new TimeoutException("No message to " + address);
     }
 
     [Fact]
