@@ -159,5 +159,10 @@ public class PluginTests : ConductorTest
         Assert.Equal(2, Sender.Instance.GetTotalInstanceCount());
         Object.Destroy(instance.gameObject);
         Assert.Equal(1, Sender.Instance.GetTotalInstanceCount());
+
+        // One made since the sender last looked, then one destroyed: the list holds what is left
+        PresetInstance added = CreateInstance(7, "w");
+        Object.Destroy(added.gameObject);
+        Assert.Equal(1, Sender.Instance.GetTotalInstanceCount());
     }
 }

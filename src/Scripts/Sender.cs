@@ -122,9 +122,9 @@ namespace ConductorConnect
         {
             if (instances != null) 
             {
-                PresetInstance[] newList = new PresetInstance[instances.Length == 0 ? 0 : instances.Length - 1];
-
                 instances = FindObjectsOfType(typeof(PresetInstance)) as PresetInstance[];
+
+                PresetInstance[] newList = new PresetInstance[instances.Count(instance => !instance.destroyed)];
 
                 int index = 0;
 
