@@ -150,14 +150,12 @@ public class CCAndroid : MonoBehaviour
         // update circle position
         for (int i = 0; i < Input.touchCount; i++)
         {
-            string pad = "R";
             float x = 0, y = 0;
             Touch touch = Input.GetTouch(i);
             tPos.y = touch.position.y;
 
             if (touch.fingerId == fingerIds[0])  // touchpad left
             {
-                pad = "L";
                 if (touch.position.x > screenWidthHalf)
                 {
                     x = screenWidthHalf;
@@ -298,7 +296,6 @@ public class CCAndroid : MonoBehaviour
             }
         }
 
-        String name = (options.Length - 1).ToString();
         settingButton = createButton("Settings", "Settings", w * 2, tabUIHeight);
         setButtonPosition(settingButton, (4 * w), screenHeight - (tabUIHeight / 2));
         settingButton.GetComponent<Button>().onClick.AddListener(() => switchUI(settingButton));
@@ -482,7 +479,6 @@ public class CCAndroid : MonoBehaviour
     {
         currentOption[side] = type;
 
-        int otherSide = (side + 1) % 2;
         setTabUIenabled(true);
         switch (type)
         {
