@@ -7,7 +7,7 @@ using Xunit;
 using Assert = Xunit.Assert;
 using Object = UnityEngine.Object;
 
-// The app's jobs, through the example's scene and input lines
+// The app, driven through the example's scene and input lines
 public class AppTests : ConductorTest
 {
     private readonly Dictionary<string, double> values;
